@@ -413,6 +413,7 @@ namespace V15_1Exporter
                     POUXMLFile = GetUniqFilePath(Path.GetFileNameWithoutExtension(ProjectSourcePath) + ".zap15_1");
 
                     File.Move(Zap15Location, POUXMLFile);
+                    Zap15Location = null;
                     POUXMLFile = Path.GetFileName(POUXMLFile);
                 }
                 else

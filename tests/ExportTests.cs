@@ -18,13 +18,12 @@ namespace V15_1Exporter.Tests
 
         public readonly String Output = NewFolder();
         public readonly int ExitCode;
+        public readonly String Messages;
         public readonly XElement Index;
 
         public DemoExport()
         {
-            String messages;
-
-            ExitCode = Run(out messages, Demo, Output);
+            ExitCode = Run(out Messages, Demo, Output);
             Index = XElement.Load(Path.Combine(Output, "index.xml"));
         }
 
@@ -170,6 +169,8 @@ namespace V15_1Exporter.Tests
             {
                 Assert.Equal(new[] { "Demo.ap15_1", "System/ProjectSettings.txt" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
             }
+
+            Assert.DoesNotContain("Exception:", Export.Messages);
         }
 
         [Fact]
