@@ -20,20 +20,19 @@ namespace V15_1Exporter
         static System.Reflection.Assembly
         OpennessV15Resolver(object sender, ResolveEventArgs args)
         {
-            var name = args.Name.IndexOf(',');
+            var commaPosition = args.Name.IndexOf(',');
 
-            if (name == -1)
+            if (commaPosition == -1)
                 return null;
 
-            var shortName = args.Name.Substring(0, name);
+            var shortName = args.Name.Substring(0, commaPosition);
 
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Siemens\Automation\Openness\15.1\PublicAPI\14.0.1.0");
-            var vnupVersion = registryKey != null ? registryKey.GetValue(shortName) : null;
+            var assemblyLocation = registryKey != null ? registryKey.GetValue(shortName) : null;
 
-            if (vnupVersion != null)
+            if (assemblyLocation != null)
             {
-                var vnup = vnupVersion.ToString();
-                var assemblyPath = Path.GetFullPath(vnup);
+                var assemblyPath = Path.GetFullPath(assemblyLocation.ToString());
 
                 if (File.Exists(assemblyPath))
                 {
