@@ -424,17 +424,17 @@ namespace V15_1Exporter
             else if (POUEntity is PlcBlock) // Block Export
             {
                 PlcBlock blockPOU = POUEntity as PlcBlock;
-                String POUxmlFile = GetUniqFilePath(blockPOU.Name + ".xml");
+                String POUXMLPath = GetUniqFilePath(blockPOU.Name + ".xml");
 
                 POUName = blockPOU.Name;
                 POUType = GetStandardBlockType(blockPOU);
                 POULangage = GetStandardLanguage(blockPOU.ProgrammingLanguage);
-                POUXMLFile = Path.GetFileName(POUxmlFile);
+                POUXMLFile = Path.GetFileName(POUXMLPath);
                 POUProtected = blockPOU.IsKnowHowProtected;
 
                 try
                 {
-                    blockPOU.Export(new FileInfo(POUxmlFile), ExportOptions.WithDefaults);
+                    blockPOU.Export(new FileInfo(POUXMLPath), ExportOptions.WithDefaults);
                 }
                 catch (Exception e)
                 {
@@ -471,15 +471,15 @@ namespace V15_1Exporter
 
                 POUName = POU.GetAttribute("Name") as String;
 
-                String POUxmlFile = GetUniqFilePath(POUName + ".xml");
+                String POUXMLPath = GetUniqFilePath(POUName + ".xml");
                 POUType = POU is PlcTagTable ? UnitType.RawData : UnitType.TypeDefinition;
                 POULangage = POU is PlcTagTable ? UnitLanguage.RawData : UnitLanguage.TypeDefinition;
-                POUXMLFile = Path.GetFileName(POUxmlFile);
+                POUXMLFile = Path.GetFileName(POUXMLPath);
                 POUProtected = (POU is PlcTagTable) ? false : (POU as PlcType).IsKnowHowProtected;
 
                 var parameters = new Dictionary<Type, object>();
 
-                parameters.Add(typeof(FileInfo), new FileInfo(POUxmlFile));
+                parameters.Add(typeof(FileInfo), new FileInfo(POUXMLPath));
                 parameters.Add(typeof(ExportOptions), ExportOptions.WithDefaults);
 
                 try
