@@ -34,15 +34,13 @@ namespace V15_1Exporter
 
         protected override string GetProjectNameImplementation(object projectInstance)
         {
-            Project ProjectInstance = (projectInstance as Project);
-            return ProjectInstance.Name;
+            return (projectInstance as Project).Name;
         }
 
         protected override string
         GetDeviceNameImplementation(object deviceInstance)
         {
-            PlcSoftware Device = (deviceInstance as PlcSoftware);
-            return Device.Name;
+            return (deviceInstance as PlcSoftware).Name;
         }
 
         protected override string
@@ -637,9 +635,7 @@ namespace V15_1Exporter
             if (registryKey == null)
                 return null;
 
-            var result = Path.GetDirectoryName(registryKey.GetValue("Siemens.Engineering").ToString());
-
-            return result;
+            return Path.GetDirectoryName(registryKey.GetValue("Siemens.Engineering").ToString());
         }
 
         protected override String GetOpennessSetupFolderImplementation()
